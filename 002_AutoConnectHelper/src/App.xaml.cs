@@ -363,7 +363,7 @@ NetworkAvailabilityEventArgs e)
                     {
                         break;
                     }
-                case DevicePairingKinds.ShowPinAndConfirm:
+                case DevicePairingKinds.ConfirmPinMatch:
                     {
                         break;
                     }

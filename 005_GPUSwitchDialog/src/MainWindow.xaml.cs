@@ -515,10 +515,11 @@ namespace GPUSwitchDialog
                     }
 
                     // The bar is set to the full 480 only after the action file has been removed
-                    // and the watcher has seen a status change. Otherwise it stops at 479.
+                    // and the watcher has seen a status change. Otherwise it stops at 479. This
+                    // runs on the pool thread, so like the loop it goes through the Dispatcher.
                     if (!File.Exists(actionFilePath) && processingFinished)
                     {
-                        UpdateScheduleBar(this.ScheduleBar_StatusBar, 480);
+                        this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<StatusBar, double>(UpdateScheduleBar), this.ScheduleBar_StatusBar, 480.0);
                     }
 
                     Thread.Sleep(100);

@@ -52,7 +52,7 @@ namespace QuariLin.MSIControlLibrary
             }
             catch (Exception ex)
             {
-
+                Logger.Logger.log_info(ex.ToString(), "StartWindowsService", MethodBase.GetCurrentMethod().Name);
             }
         }
 
@@ -75,7 +75,7 @@ namespace QuariLin.MSIControlLibrary
             }
             catch (Exception ex)
             {
-                Stop = false;
+                Logger.Logger.log_info(ex.ToString(), "StopWindowsService", MethodBase.GetCurrentMethod().Name);
             }
             return Stop;
         }
@@ -358,6 +358,7 @@ namespace QuariLin.MSIControlLibrary
                     proc.Start();
                     proc.WaitForExit();
                     ExitCode = proc.ExitCode;
+                    proc.Close();
 
                     Logger.Logger.log_info("Process Exit Code : " + ExitCode, "InstallExe", MethodBase.GetCurrentMethod().Name);
                 }
@@ -392,6 +393,7 @@ namespace QuariLin.MSIControlLibrary
                     proc.Start();
                     proc.WaitForExit();
                     ExitCode = proc.ExitCode;
+                    proc.Close();
 
                     Logger.Logger.log_info("Process Exit Code : " + ExitCode ,"InstallMSI", MethodBase.GetCurrentMethod().Name);
                 }
@@ -572,7 +574,7 @@ namespace QuariLin.MSIControlLibrary
                 DirectorySecurity dSecurity = dInfo.GetAccessControl();
                 SecurityIdentifier securityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 dSecurity.AddAccessRule(new FileSystemAccessRule(securityIdentifier,
-                                            FileSystemRights.FullControl,
+                                            FileSystemRights.ReadAndExecute,
                                             InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                                             PropagationFlags.None,
                                             AccessControlType.Allow));
@@ -637,7 +639,9 @@ namespace QuariLin.MSIControlLibrary
                     Logger.Logger.log_info("Process Start by Arguments " + procStartInfo.Arguments, "UninstallMSI", MethodBase.GetCurrentMethod().Name);
                     if (IsWaiting)
                         proc.WaitForExit();
-                    ExitCode = proc.ExitCode;
+                    // Without the wait msiexec still runs, and its start is the result.
+                    ExitCode = IsWaiting ? proc.ExitCode : 0;
+                    proc.Close();
                     Logger.Logger.log_info("Process Exit Code : " + ExitCode, "UninstallMSI", MethodBase.GetCurrentMethod().Name);
                     if (ExitCode == 3010)
                     {

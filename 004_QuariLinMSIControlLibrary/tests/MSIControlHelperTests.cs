@@ -120,7 +120,12 @@ namespace QuariLin.MSIControlLibrary.Tests
             string output = RunSetup("/uninstall /nonroggc");
 
             Assert.Contains("flags: 22", output);
-            Assert.Contains("/quiet /norestart /X " + MSIControlHelper.GameCenterServiceCoreGUID, StandInLines());
+            // The setup does not wait for msiexec: its start is the result.
+            Assert.Contains("exit code: 0", output);
+            string removal = "/quiet /norestart /X " + MSIControlHelper.GameCenterServiceCoreGUID;
+            for (int i = 0; i < 50 && !StandInLines().Contains(removal); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Contains(removal, StandInLines());
         }
 
         [Fact]

@@ -189,7 +189,7 @@ namespace InstallHelper
                     // https://stackoverflow.com/questions/1410127/c-sharp-test-if-user-has-write-access-to-a-folder#answer-21996976
                     DirectorySecurity ds = di.GetAccessControl();
                     // Add the FileSystemAccessRule to the security settings. 
-                    ds.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
+                    ds.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.ReadAndExecute, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
                     // https://docs.microsoft.com/en-us/dotnet/api/system.io.filesystemaclextensions.setaccesscontrol?view=netframework-4.7.2
                     // https://docs.microsoft.com/en-us/dotnet/api/system.io.directory.getaccesscontrol?view=netframework-4.7.2
                     di.SetAccessControl(ds);

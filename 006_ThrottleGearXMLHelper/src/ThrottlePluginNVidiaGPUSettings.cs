@@ -295,7 +295,12 @@ namespace ThrottleGearXMLHelper
                             }
                         }
                         if (!found)
-                            oItems.Add(CreateOverclockItem(info.Key, info.Value.Item1, info.Value.Item2));
+                        {
+                            // The default item keeps the same notebook rule as Initialize.
+                            OverclockItem item = CreateOverclockItem(info.Key, info.Value.Item1, info.Value.Item2);
+                            item.IsSupported = isDT || (info.Key != "Power Target" && info.Key != "Thermal Target");
+                            oItems.Add(item);
+                        }
                     }
 
                     // Rebuilt from the overclock items because Serialize never writes the

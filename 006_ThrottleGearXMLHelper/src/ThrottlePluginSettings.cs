@@ -181,9 +181,9 @@ namespace ThrottleGearXMLHelper
             else
                 throw new Exception("The Device attribute of ThrottlePluginSettings element is invalid");
 
-            // The CPU section is read only for CPU profiles. The GPU section is read for GPU
-            // profiles and for every notebook profile, matching what Initialize creates.
-            if (settings.IsCPU)
+            // Each section is read for profiles of its device and for every notebook profile,
+            // matching what Initialize creates.
+            if (isNB || settings.IsCPU)
             {
                 var cpuSettingsElem = root["ThrottlePluginCPUSettings"];
                 if (cpuSettingsElem == null)

@@ -181,10 +181,12 @@ namespace ThrottleGearXMLHelper.Tests
             Assert.Equal(new[] { "SupportSLI", "SelectedOverclockItems", "SelectedManualLimitItems", "SelectedFanCurveItems", "SelectedNVIDIASettingItems", "SelectedWhisperModeItems" }, changed);
         }
 
-        [Fact]
-        public void Copy_SharesNoItemsWithItsSource()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Copy_OfANotebookProfile_KeepsBothSections_AndSharesNoItemsWithItsSource(bool isCPU)
         {
-            var source = ThrottlePluginSettings.Create("Source", true, false);
+            var source = ThrottlePluginSettings.Create("Source", isCPU, false);
             source.CPUSettings.OverclockItems[2].Balance = 7;
 
             var copy = ThrottlePluginSettings.Create("Copy", source, false);

@@ -9,7 +9,7 @@ namespace ThrottleGearXMLHelper.Items
     class VoltageMode : Mode
     {
         public static readonly VoltageMode Adaptive = new VoltageMode(0, "Adaptive");
-        public static readonly VoltageMode Static = new VoltageMode(0, "Static");
+        public static readonly VoltageMode Static = new VoltageMode(1, "Static");
 
         public VoltageMode(int index, string name) : base(index, name)
         {

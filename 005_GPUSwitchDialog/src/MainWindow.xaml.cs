@@ -94,22 +94,23 @@ namespace GPUSwitchDialog
                 CreateFileWatcher(settingFolderPath);
 
                 // Another running process with this assembly's name means a second copy is open.
-                // Shutdown only requests exit, so the steps below still run in this instance.
+                // Shutdown only requests exit, so return to skip the steps below in this instance.
                 if (Process.GetProcessesByName(Assembly.GetExecutingAssembly().GetName().Name).Length > 1)
                 {
                     Application.Current.Shutdown();
+                    return;
                 }
 
                 // When the settings file is absent, no panel is chosen and the window keeps its
                 // default layout.
                 if (File.Exists(MainWindow.settingFilePath))
                 {
-                    StringBuilder notifyValue = new StringBuilder();
+                    StringBuilder notifyValue = new StringBuilder(MainWindow.MAX_PATH);
                     MainWindow.GetPrivateProfileString("GPUSwitch", "Notify", "", notifyValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
 
                     string notifyStr = notifyValue.ToString();
 
-                    StringBuilder currentGPUStatusValue = new StringBuilder();
+                    StringBuilder currentGPUStatusValue = new StringBuilder(MainWindow.MAX_PATH);
                     MainWindow.GetPrivateProfileString("GPUSwitch", "GPUStatus", "", currentGPUStatusValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
                     gpuStatus = currentGPUStatusValue.ToString();
                     
@@ -152,7 +153,7 @@ namespace GPUSwitchDialog
         {
             try
             {
-                StringBuilder tutorialHideValue = new StringBuilder();
+                StringBuilder tutorialHideValue = new StringBuilder(MainWindow.MAX_PATH);
                 // The default "false" means a missing key shows the hint. The value is
                 // lower-cased, so "True" also hides it.
                 MainWindow.GetPrivateProfileString("GPUSwitch", "eGPUPluggedHide", "false", tutorialHideValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
@@ -377,8 +378,8 @@ namespace GPUSwitchDialog
         {
             try
             {
-                // If the file or node is missing, XmlGet returns error or exception text,
-                // int.Parse throws, and the list stays empty.
+                // If the file or node is missing, XmlGet returns an error marker, int.Parse
+                // throws, and the list stays empty.
                 int count = int.Parse(XmlEditor.XmlGet("Info", "Count", processListXmlPath));
 
                 for (int i = 0; i < count; i++)
@@ -459,7 +460,7 @@ namespace GPUSwitchDialog
         {
             try
             {
-                StringBuilder gpuStatusValue = new StringBuilder();
+                StringBuilder gpuStatusValue = new StringBuilder(MainWindow.MAX_PATH);
                 MainWindow.GetPrivateProfileString("GPUSwitch", "GPUStatus", "", gpuStatusValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
 
                 // The bar animates only when GPUStatus reads 0. A missing or non-numeric value
@@ -576,12 +577,12 @@ namespace GPUSwitchDialog
                     Directory.CreateDirectory(settingFolderPath);
                 }
 
-                StringBuilder currentGPUStatusValue = new StringBuilder();
+                StringBuilder currentGPUStatusValue = new StringBuilder(MainWindow.MAX_PATH);
                 MainWindow.GetPrivateProfileString("GPUSwitch", "GPUStatus", "", currentGPUStatusValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
                 // A missing or non-numeric GPUStatus throws here, so OK then does nothing.
                 currentGpuStatus = Int32.Parse(currentGPUStatusValue.ToString());
 
-                StringBuilder processCountValue = new StringBuilder();
+                StringBuilder processCountValue = new StringBuilder(MainWindow.MAX_PATH);
                 // The default "0" means a missing ProcessCount is treated as no apps in use, and
                 // the dialog goes straight to processing.
                 MainWindow.GetPrivateProfileString("GPUSwitch", "ProcessCount", "0", processCountValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
@@ -727,7 +728,7 @@ namespace GPUSwitchDialog
         {
             try
             {
-                StringBuilder currentGPUStatusValue = new StringBuilder();
+                StringBuilder currentGPUStatusValue = new StringBuilder(MainWindow.MAX_PATH);
                 MainWindow.GetPrivateProfileString("GPUSwitch", "GPUStatus", "", currentGPUStatusValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
                 
                 int gpuStatus = Int32.Parse(currentGPUStatusValue.ToString());
@@ -795,15 +796,15 @@ namespace GPUSwitchDialog
 
             try
             {
-                StringBuilder gpuStatusValue = new StringBuilder();
+                StringBuilder gpuStatusValue = new StringBuilder(MainWindow.MAX_PATH);
                 MainWindow.GetPrivateProfileString("GPUSwitch", "GPUStatus", "", gpuStatusValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
                 int gpu = Int32.Parse(gpuStatusValue.ToString());
 
-                StringBuilder dockingStatusValue = new StringBuilder();
+                StringBuilder dockingStatusValue = new StringBuilder(MainWindow.MAX_PATH);
                 MainWindow.GetPrivateProfileString("GPUSwitch", "DockingStatus", "", dockingStatusValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
                 int docking = Int32.Parse(dockingStatusValue.ToString());
 
-                StringBuilder gpuSwitchValue = new StringBuilder();
+                StringBuilder gpuSwitchValue = new StringBuilder(MainWindow.MAX_PATH);
                 MainWindow.GetPrivateProfileString("GPUSwitch", "SwitchStatus", "", gpuSwitchValue, MainWindow.MAX_PATH, MainWindow.settingFilePath);
                 int gpuSwitch = Int32.Parse(gpuSwitchValue.ToString());
 
@@ -1018,8 +1019,7 @@ namespace GPUSwitchDialog
                         if (xmlDoc.SelectSingleNode(fileName) != null)
                         {
                             // A missing node or value element throws here. The catch then returns
-                            // the exception text, so callers get a non-empty string rather than an
-                            // error marker.
+                            // the ERROR_NOVALUE marker too.
                             string result = xmlDoc.SelectSingleNode(xmlSelectPath)[attName].InnerText.ToString();
                             if (result != null)
                             {
@@ -1041,11 +1041,11 @@ namespace GPUSwitchDialog
                     }
 
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    // The exception text is returned in place of a value; callers that parse it as
-                    // a number will throw.
-                    return ex.ToString();
+                    // The marker is returned in place of a value; callers that parse it as a
+                    // number will throw.
+                    return "ERROR_NOVALUE";
                 }
             }
 

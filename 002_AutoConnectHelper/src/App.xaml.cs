@@ -81,6 +81,7 @@ NetworkAvailabilityEventArgs e)
 
                 if (_provider != null)
                 {
+                    _provider.StopAdvertising();
                     _provider = null;
                 }
                 if (_socketListener != null)
@@ -357,7 +358,9 @@ NetworkAvailabilityEventArgs e)
             switch (args.PairingKind)
             {
                 case DevicePairingKinds.ConfirmOnly:
-                    args.Accept();
+                    // The customer id goes out in the clear on the LAN, so the user confirms each pairing.
+                    if (MessageBox.Show("Pair with " + args.DeviceInformation.Name + "?", "Bluetooth", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                        args.Accept();
                     break;
                 case DevicePairingKinds.ProvidePin:
                     {
@@ -482,6 +485,8 @@ NetworkAvailabilityEventArgs e)
                                         multicastWriter.UnicodeEncoding = global::Windows.Storage.Streams.UnicodeEncoding.Utf8;
                                         multicastWriter.WriteString(dataString);
                                         await multicastWriter.StoreAsync();
+                                        multicastWriter.Dispose();
+                                        datagramSocket.Dispose();
 
                                     }
                                     catch (Exception ex)

@@ -138,7 +138,7 @@ namespace Win32Diagnostics
 
                 // Save to a file and rewrite old contents
 
-                doc.Save(Path.Combine(m_rootPath, "Diagnosis", "Diagnosis.diag"));
+                doc.Save(SafeTarget(Path.Combine(m_rootPath, "Diagnosis", "Diagnosis.diag")));
             }
             catch (Exception ex)
             {
@@ -165,6 +165,7 @@ namespace Win32Diagnostics
                     eRLSVersion.InnerText = (string)regkey.GetValue("Version");
                     eCommand.AppendChild(eRLSVersion);
                 }
+                regkey?.Close();
 
                 regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BRIVERIA\ARMOURY CRATE Service", false);
                 if (regkey != null && (string)regkey.GetValue("DisplayName") == "ARMOURY CRATE Service")
@@ -179,6 +180,7 @@ namespace Win32Diagnostics
                     eACVersion.InnerText = (string)regkey.GetValue("DisplayVersion");
                     eCommand.AppendChild(eACVersion);
                 }
+                regkey?.Close();
 
                 regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\BRIVERIA\AsRogAuraService", false);
                 if (regkey != null)
@@ -187,6 +189,7 @@ namespace Win32Diagnostics
                     eLSVersion.InnerText = (string)regkey.GetValue("Version");
                     eCommand.AppendChild(eLSVersion);
                 }
+                regkey?.Close();
 
                 GetHALVersions(xmlDoc, eCommand, false);
                 GetHALVersions(xmlDoc, eCommand, true);
@@ -195,11 +198,12 @@ namespace Win32Diagnostics
 
                 // Save to a file and rewrite old contents
 
-                xmlDoc.Save(Path.Combine(m_rootPath, "Diagnosis", "Diagnosis.diag"));
+                xmlDoc.Save(SafeTarget(Path.Combine(m_rootPath, "Diagnosis", "Diagnosis.diag")));
             }
             catch (Exception ex)
             {
                 ShowLog("DoCheckVersion: Exception" + ex.HResult.ToString());
+                WriteResponse("CheckVersion", ex.HResult.ToString());
             }
             ShowLog($"DoCheckVersion end");
 
@@ -214,6 +218,7 @@ namespace Win32Diagnostics
 
                 var subkey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BRIVERIA\ARMOURY CRATE Service", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 subkey.SetValue("EnableLog", "VERBOSE");
+                subkey.Close();
 
                 //For Diag, Both HKLM && HKLM\wow6432Node Should be checked
                 var subKeyAcDiag = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BRIVERIA\ARMOURY CRATE Diagnosis", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryOptions.Volatile);
@@ -234,6 +239,8 @@ namespace Win32Diagnostics
 
                 subKeyAcDiag.SetValue("EnableLog", "6");
                 subKeyAcDiagWow.SetValue("EnableLog", "6");
+                subKeyAcDiag.Close();
+                subKeyAcDiagWow.Close();
             }
             catch (Exception ex)
             {
@@ -252,11 +259,14 @@ namespace Win32Diagnostics
 
                 var subkey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BRIVERIA\ARMOURY CRATE Service", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 subkey.SetValue("EnableLog", "INFO");
+                subkey.Close();
 
                 var subKeyAcDiag = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BRIVERIA\ARMOURY CRATE Diagnosis", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryOptions.Volatile);
                 subKeyAcDiag.SetValue("EnableLog", "0");
+                subKeyAcDiag.Close();
                 var subKeyAcDiagWow = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WOW6432Node\BRIVERIA\ARMOURY CRATE Diagnosis", RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryOptions.Volatile);
                 subKeyAcDiagWow.SetValue("EnableLog", "0");
+                subKeyAcDiagWow.Close();
             }
             catch (Exception ex)
             {
@@ -288,7 +298,7 @@ namespace Win32Diagnostics
 
                 foreach (string f in Directory.GetFiles(@"C:\ProgramData\BRIVERIA\ARMOURY CRATE Service", "ArmouryCrate.*.log"))
                 {
-                    File.Copy(f, Path.Combine(destFolder, Path.GetFileName(f)), true);
+                    File.Copy(f, SafeTarget(Path.Combine(destFolder, Path.GetFileName(f))), true);
                 }
             }
             catch (Exception ex1)
@@ -337,7 +347,7 @@ namespace Win32Diagnostics
                 EventLogSession session = new EventLogSession();
                 try
                 {
-                    session.ExportLogAndMessages("Application", PathType.LogName, m_applicationQueryString, Path.Combine(destFolder, "Application.evtx"), false, CultureInfo.CurrentCulture);
+                    session.ExportLogAndMessages("Application", PathType.LogName, m_applicationQueryString, SafeTarget(Path.Combine(destFolder, "Application.evtx")), false, CultureInfo.CurrentCulture);
                 }
                 catch (Exception ex2)
                 {
@@ -346,18 +356,35 @@ namespace Win32Diagnostics
 
                 try
                 {
-                    session.ExportLogAndMessages("System", PathType.LogName, m_systemQueryString, Path.Combine(destFolder, "System.evtx"), false, CultureInfo.CurrentCulture);
+                    session.ExportLogAndMessages("System", PathType.LogName, m_systemQueryString, SafeTarget(Path.Combine(destFolder, "System.evtx")), false, CultureInfo.CurrentCulture);
                 }
                 catch (Exception ex2)
                 {
                     ShowLog(ex2.Message);
                 }
+                session.Dispose();
             }
             catch (Exception ex1)
             {
                 ShowLog(ex1.Message);
             }
             ShowLog("CollectWindowEventLog end ");
+        }
+
+        /// <summary>
+        /// The folders under m_rootPath are the user's own and this process may run elevated: a file is
+        /// written there only when no folder on its way from m_rootPath is a link, and after any old
+        /// file or link in its place is removed.
+        /// </summary>
+        private string SafeTarget(string file)
+        {
+            for (DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(file)); dir != null && dir.FullName.Length >= m_rootPath.Length; dir = dir.Parent)
+            {
+                if (dir.Exists && (dir.Attributes & FileAttributes.ReparsePoint) != 0)
+                    throw new IOException("A link stands on the way to " + file);
+            }
+            File.Delete(file);
+            return file;
         }
 
         private void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)
@@ -385,7 +412,7 @@ namespace Win32Diagnostics
                 {
                     ShowLog("DirectoryCopy copy file, name: " + file.Name);
                     string temppath = Path.Combine(destDirName, file.Name);
-                    file.CopyTo(temppath, true);
+                    file.CopyTo(SafeTarget(temppath), true);
                 }
                 catch (Exception ex)
                 {
@@ -427,7 +454,9 @@ namespace Win32Diagnostics
                         eHalVersion.InnerText = halVersion;
                         rootElement.AppendChild(eHalVersion);
                     }
+                    instanceKey.Close();
                 }
+                subKey.Close();
             }
         }
     }

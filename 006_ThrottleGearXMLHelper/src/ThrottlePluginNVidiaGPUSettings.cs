@@ -264,6 +264,21 @@ namespace ThrottleGearXMLHelper
                     // element gets a default item.
                     foreach (var info in OverclockItemInfo)
                     {
+                        // The factory applies the same notebook rule as Initialize, to a read
+                        // item and to the default item for a missing element alike.
+                        OverclockItem.OverclockItemCreateCallback create = () =>
+                        {
+                            OverclockItem item = CreateOverclockItem(info.Key, info.Value.Item1, info.Value.Item2);
+                            if (!isDT)
+                            {
+                                if (info.Key == "Power Target"
+                                    || info.Key == "Thermal Target")
+                                {
+                                    item.IsSupported = false;
+                                }
+                            }
+                            return item;
+                        };
                         bool found = false;
                         if (oElem != null)
                         {
@@ -272,35 +287,14 @@ namespace ThrottleGearXMLHelper
                             {
                                 if (oElem.ChildNodes[i].Name == name)
                                 {
-                                    oItems.Add(
-                                        OverclockItem.Deserialize(oElem.ChildNodes[i],
-                                            () =>
-                                            {
-                                                // The factory applies the same notebook rule as
-                                                // Initialize.
-                                                OverclockItem item = CreateOverclockItem(info.Key, info.Value.Item1, info.Value.Item2);
-                                                if (!isDT)
-                                                {
-                                                    if (info.Key == "Power Target"
-                                                        || info.Key == "Thermal Target")
-                                                    {
-                                                        item.IsSupported = false;
-                                                    }
-                                                }
-                                                return item;
-                                            }));
+                                    oItems.Add(OverclockItem.Deserialize(oElem.ChildNodes[i], create));
                                     found = true;
                                     break;
                                 }
                             }
                         }
                         if (!found)
-                        {
-                            // The default item keeps the same notebook rule as Initialize.
-                            OverclockItem item = CreateOverclockItem(info.Key, info.Value.Item1, info.Value.Item2);
-                            item.IsSupported = isDT || (info.Key != "Power Target" && info.Key != "Thermal Target");
-                            oItems.Add(item);
-                        }
+                            oItems.Add(create());
                     }
 
                     // Rebuilt from the overclock items because Serialize never writes the

@@ -1,5 +1,5 @@
 // Stand-in for the maker's GamingCenter.SDK value set, which no registry serves: a key/value set
-// that 002 builds its app-service requests from and reads the replies with.
+// that AutoConnectHelper builds its app-service requests from and reads the replies with.
 using System.Collections.Generic;
 using Windows.Foundation.Collections;
 

@@ -1,4 +1,4 @@
-// Stand-in for the service executable that 001's ProjectInstaller runs from the install folder:
+// Stand-in for the service executable that InstallHelper's ProjectInstaller runs from the install folder:
 // it only prints what it was asked, then exits 0 for /Install and for /Remove /Clean, 1 otherwise.
 using System;
 

@@ -35,26 +35,26 @@ namespace ThrottleGearXMLHelper
         public static readonly Dictionary<uint, Tuple<string, Dictionary<uint, string>>> NVIDIASettingItemInfo = new Dictionary<uint, Tuple<string, Dictionary<uint, string>>>
         {
             {
-                274197361u, new Tuple<string, Dictionary<uint, string>>(
-                    "Power management mode",
+                (uint)NvESetting.PREFERRED_PSTATE_ID, new Tuple<string, Dictionary<uint, string>>(
+                    NvMacro.PREFERRED_PSTATE_STRING,
                     new Dictionary<uint, string>
                     {
-                        { 5u, "Optimal power"},
-                        { 0u, "Adaptive"},
-                        { 1u, "Prefer maximum performance"},
-                        { 2u, "NVIDIA driver-controlled"},
-                        { 3u, "Prefer consistent performance"},
+                        { (uint)NvEValuePreferredPstate.PREFERRED_PSTATE_OPTIMAL_POWER, "Optimal power"},
+                        { (uint)NvEValuePreferredPstate.PREFERRED_PSTATE_ADAPTIVE, "Adaptive"},
+                        { (uint)NvEValuePreferredPstate.PREFERRED_PSTATE_PREFER_MAX, "Prefer maximum performance"},
+                        { (uint)NvEValuePreferredPstate.PREFERRED_PSTATE_DRIVER_CONTROLLED, "NVIDIA driver-controlled"},
+                        { (uint)NvEValuePreferredPstate.PREFERRED_PSTATE_PREFER_CONSISTENT_PERFORMANCE, "Prefer consistent performance"},
                     })
             },
             {
-                13510289u, new Tuple<string, Dictionary<uint, string>>(
-                    "Texture filtering - Quality",
+                (uint)NvESetting.QUALITY_ENHANCEMENTS_ID, new Tuple<string, Dictionary<uint, string>>(
+                    NvMacro.QUALITY_ENHANCEMENTS_STRING,
                     new Dictionary<uint, string>
                     {
-                        { 0u, "Quality"},
-                        { 4294967286u, "High quality"},
-                        { 10u, "Performance"},
-                        { 20u, "High performance"},
+                        { (uint)NvEValueQualityEnhancements.QUALITY_ENHANCEMENTS_QUALITY, "Quality"},
+                        { (uint)NvEValueQualityEnhancements.QUALITY_ENHANCEMENTS_HIGHQUALITY, "High quality"},
+                        { (uint)NvEValueQualityEnhancements.QUALITY_ENHANCEMENTS_PERFORMANCE, "Performance"},
+                        { (uint)NvEValueQualityEnhancements.QUALITY_ENHANCEMENTS_HIGHPERFORMANCE, "High performance"},
                     })
             },
         };
@@ -320,7 +320,7 @@ namespace ThrottleGearXMLHelper
                         bool found = false;
                         if (fElem != null)
                         {
-                            var name = "FanCurveItem" + i;
+                            var name = FanCurveItem.XML_ITEM_PREFIX + i;
                             for (int j = 0; j < fElem.ChildNodes.Count; ++j)
                             {
                                 if (fElem.ChildNodes[j].Name == name)

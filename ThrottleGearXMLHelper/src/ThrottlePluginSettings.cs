@@ -105,23 +105,23 @@ namespace ThrottleGearXMLHelper
                 {
                     CPUSettings = (cpuVendor != CpuVendor.INTEL ?
                         ThrottlePluginAmdCPUSettings.Create(isDT) as ThrottlePluginCPUSettings :
-                        ThrottlePluginIntelCPUSettings.Create(isDT) as ThrottlePluginCPUSettings);
+                        ThrottlePluginIntelCPUSettings.Create(isDT));
                 }
                 else
                 {
                     GPUSettings = (gpuVendor != GpuVendor.NVIDIA ?
                         ThrottlePluginAmdGPUSettings.Create(isDT) as ThrottlePluginGPUSettings :
-                        ThrottlePluginNVidiaGPUSettings.Create(isDT) as ThrottlePluginGPUSettings);
+                        ThrottlePluginNVidiaGPUSettings.Create(isDT));
                 }
             }
             else
             {
                 CPUSettings = (cpuVendor != CpuVendor.INTEL ?
                     ThrottlePluginAmdCPUSettings.Create(isDT) as ThrottlePluginCPUSettings :
-                    ThrottlePluginIntelCPUSettings.Create(isDT) as ThrottlePluginCPUSettings);
+                    ThrottlePluginIntelCPUSettings.Create(isDT));
                 GPUSettings = (gpuVendor != GpuVendor.NVIDIA ?
                     ThrottlePluginAmdGPUSettings.Create(isDT) as ThrottlePluginGPUSettings:
-                    ThrottlePluginNVidiaGPUSettings.Create(isDT) as ThrottlePluginGPUSettings);
+                    ThrottlePluginNVidiaGPUSettings.Create(isDT));
             }
         }
         #endregion

@@ -7,8 +7,8 @@ namespace ThrottleGearXMLHelper.Items
     /// </summary>
     internal class AmdOverclockingMode : Mode
     {
-        public static readonly VoltageMode PBO = new VoltageMode(0, "PBO");
-        public static readonly VoltageMode Manual = new VoltageMode(1, "Manual");
+        public static readonly AmdOverclockingMode PBO = new AmdOverclockingMode(0, "PBO");
+        public static readonly AmdOverclockingMode Manual = new AmdOverclockingMode(1, "Manual");
 
         private static List<string> _names;
         public static List<string> Names

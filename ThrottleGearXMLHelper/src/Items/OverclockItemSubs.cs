@@ -844,17 +844,17 @@ namespace ThrottleGearXMLHelper.Items
             {
                 // en-US is fixed so decimals always use '.', for example "1.25", whatever the
                 // machine culture is. Serialize uses the same culture, so values round-trip.
-                CultureInfo invariantCI = new CultureInfo("en-US");
-                item.Saves = decimal.Parse(root.Attributes["Saves"].Value, provider: invariantCI);
-                item.Balance = decimal.Parse(root.Attributes["Balance"].Value, provider: invariantCI);
-                item.Turbo = decimal.Parse(root.Attributes["Turbo"].Value, provider: invariantCI);
-                item.Manual = decimal.Parse(root.Attributes["Manual"].Value, provider: invariantCI);
+                CultureInfo enUSCulture = new CultureInfo("en-US");
+                item.Saves = decimal.Parse(root.Attributes["Saves"].Value, provider: enUSCulture);
+                item.Balance = decimal.Parse(root.Attributes["Balance"].Value, provider: enUSCulture);
+                item.Turbo = decimal.Parse(root.Attributes["Turbo"].Value, provider: enUSCulture);
+                item.Manual = decimal.Parse(root.Attributes["Manual"].Value, provider: enUSCulture);
                 // Limit attributes are read only when their flag is set. This matches Serialize,
                 // which writes them only then.
                 if (item.LimitSetting.HasFlag(ManualLimit.Lower))
-                    item.LowerLimit = decimal.Parse(root.Attributes["LowerLimit"].Value, provider: invariantCI);
+                    item.LowerLimit = decimal.Parse(root.Attributes["LowerLimit"].Value, provider: enUSCulture);
                 if (item.LimitSetting.HasFlag(ManualLimit.Upper))
-                    item.UpperLimit = decimal.Parse(root.Attributes["UpperLimit"].Value, provider: invariantCI);
+                    item.UpperLimit = decimal.Parse(root.Attributes["UpperLimit"].Value, provider: enUSCulture);
             }
             else if(item.Type == OverclockItemType.Option)
             {
@@ -884,15 +884,15 @@ namespace ThrottleGearXMLHelper.Items
 
             if (item.Type == OverclockItemType.Number)
             {
-                CultureInfo invariantCI = new CultureInfo("en-US");
-                itemRoot.SetAttribute("Saves", item.Saves.ToString(provider: invariantCI));
-                itemRoot.SetAttribute("Balance", item.Balance.ToString(provider: invariantCI));
-                itemRoot.SetAttribute("Turbo", item.Turbo.ToString(provider: invariantCI));
-                itemRoot.SetAttribute("Manual", item.Manual.ToString(provider: invariantCI));
+                CultureInfo enUSCulture = new CultureInfo("en-US");
+                itemRoot.SetAttribute("Saves", item.Saves.ToString(provider: enUSCulture));
+                itemRoot.SetAttribute("Balance", item.Balance.ToString(provider: enUSCulture));
+                itemRoot.SetAttribute("Turbo", item.Turbo.ToString(provider: enUSCulture));
+                itemRoot.SetAttribute("Manual", item.Manual.ToString(provider: enUSCulture));
                 if (item.LimitSetting.HasFlag(ManualLimit.Lower))
-                    itemRoot.SetAttribute("LowerLimit", item.LowerLimit.ToString(provider: invariantCI));
+                    itemRoot.SetAttribute("LowerLimit", item.LowerLimit.ToString(provider: enUSCulture));
                 if (item.LimitSetting.HasFlag(ManualLimit.Upper))
-                    itemRoot.SetAttribute("UpperLimit", item.UpperLimit.ToString(provider: invariantCI));
+                    itemRoot.SetAttribute("UpperLimit", item.UpperLimit.ToString(provider: enUSCulture));
             }
             else if (item.Type == OverclockItemType.Option)
             {

@@ -81,18 +81,17 @@ namespace InstallHelper
             // install directory
             string folder = Path.GetDirectoryName(target);
             // uninstall all process by folder
-            Process[] localProcesses = Process.GetProcesses();
-            foreach (Process l in localProcesses)
+            foreach (Process process in Process.GetProcesses())
             {
                 string processPath = null;
                 try
                 {
                     // https://stackoverflow.com/questions/328631/how-do-i-get-the-full-path-of-a-process-that-is-running-on-windows-computer
-                    if (l.MainModule == null || string.IsNullOrWhiteSpace(l.MainModule.FileName))
+                    if (process.MainModule == null || string.IsNullOrWhiteSpace(process.MainModule.FileName))
                     {
                         continue;
                     }
-                    processPath = l.MainModule.FileName;
+                    processPath = process.MainModule.FileName;
                     // make sure processPath and install folder
                     if (0 != string.Compare(Path.GetDirectoryName(processPath), folder, true))
                     {
@@ -100,21 +99,21 @@ namespace InstallHelper
                         continue;
                     }
                     // waiting the process exit for 3 seconds
-                    Log("Waiting for process {0}, {1} exit", processPath, l.Id);
-                    if (l.WaitForExit(3000))
+                    Log("Waiting for process {0}, {1} exit", processPath, process.Id);
+                    if (process.WaitForExit(3000))
                     {
                         continue;
                     }
                     // wait 3 second and kill process force
                     try
                     {
-                        Log("Try to kill {0}, {1}", processPath, l.Id);
-                        l.Kill();
-                        Log("Done to kill {0}, {1}", processPath, l.Id);
+                        Log("Try to kill {0}, {1}", processPath, process.Id);
+                        process.Kill();
+                        Log("Done to kill {0}, {1}", processPath, process.Id);
                     }
                     catch (Exception ex)
                     {
-                        Log("Failed to kill {0}, {1} for {2}", processPath, l.Id, ex);
+                        Log("Failed to kill {0}, {1} for {2}", processPath, process.Id, ex);
                         continue;
                     }
                 }
@@ -126,7 +125,7 @@ namespace InstallHelper
                     {
                         continue;
                     }
-                    Log("Process {0} occur unknown exception {1}", l.Id, ex);
+                    Log("Process {0} occur unknown exception {1}", process.Id, ex);
                     continue;
                 }
                 finally
@@ -136,7 +135,7 @@ namespace InstallHelper
                      * until the Close method or the Dispose method is called. Be sure to call the Close method either in the user interface before closing, or in your code before exiting the scope of the Process instance.
                      * System resources are kept related to process even if the Process Component is terminated. 
                      */
-                    l.Close();
+                    process.Close();
                 }
             }
 
@@ -182,7 +181,7 @@ namespace InstallHelper
         {
             try
             {
-                string path = Path.GetDirectoryName(InstallHelper.ProjectInstaller.LogPath);
+                string path = Path.GetDirectoryName(LogPath);
                 if (!Directory.Exists(path))
                 {
                     var di = Directory.CreateDirectory(path);
@@ -201,7 +200,7 @@ namespace InstallHelper
             }
             try
             {
-                using (StreamWriter w = File.AppendText(InstallHelper.ProjectInstaller.LogPath))
+                using (StreamWriter w = File.AppendText(LogPath))
                 {
                     w.WriteLine(string.Format("{0}] {1}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), format), args);
                 }

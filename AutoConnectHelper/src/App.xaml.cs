@@ -343,15 +343,15 @@ NetworkAvailabilityEventArgs e)
 
         private async Task Pair(DeviceInformation deviceInfo)
         {
-            DeviceInformationCustomPairing CustomPairing = deviceInfo.Pairing.Custom;
+            DeviceInformationCustomPairing customPairing = deviceInfo.Pairing.Custom;
 
-            CustomPairing.PairingRequested += PairingRequestedHandler;
+            customPairing.PairingRequested += PairingRequestedHandler;
 
-            DevicePairingResult result = await CustomPairing.PairAsync(DevicePairingKinds.ConfirmOnly, DevicePairingProtectionLevel.None);
+            DevicePairingResult result = await customPairing.PairAsync(DevicePairingKinds.ConfirmOnly, DevicePairingProtectionLevel.None);
 
 
             //unsubscribe from the eventHandler
-            CustomPairing.PairingRequested -= PairingRequestedHandler;
+            customPairing.PairingRequested -= PairingRequestedHandler;
         }
         private void PairingRequestedHandler(DeviceInformationCustomPairing sender, DevicePairingRequestedEventArgs args)
         {
@@ -401,9 +401,9 @@ NetworkAvailabilityEventArgs e)
             {
                 string dataString = "";
                 StringBuilder dataStringBuilder = new StringBuilder(256);
-                string inifie = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Packages\\B9ECED6F.ArmouryCrate_qmba6cd70vzyy\\LocalState\\ConnectInfo.ini";
+                string iniFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Packages\\B9ECED6F.ArmouryCrate_qmba6cd70vzyy\\LocalState\\ConnectInfo.ini";
                 dataStringBuilder.Clear();
-                GetPrivateProfileString("Section", "ListeningPort", "", dataStringBuilder, 256, inifie);
+                GetPrivateProfileString("Section", "ListeningPort", "", dataStringBuilder, 256, iniFile);
                 if (dataStringBuilder.ToString().Length > 0)
                 {
                     _listeningPort = dataStringBuilder.ToString();

@@ -234,7 +234,7 @@ namespace Win32Diagnostics
                 else
                 {
                     // Try to create the directory.
-                    DirectoryInfo di = Directory.CreateDirectory("C:\\ProgramData\\BRIVERIA\\ARMOURY CRATE Diagnosis");
+                    Directory.CreateDirectory("C:\\ProgramData\\BRIVERIA\\ARMOURY CRATE Diagnosis");
                 }
 
                 subKeyAcDiag.SetValue("EnableLog", "6");

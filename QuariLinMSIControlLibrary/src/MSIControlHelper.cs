@@ -123,12 +123,12 @@ namespace QuariLin.MSIControlLibrary
             Logger.Logger.log_info("Being - ", "CPUVendor", MethodBase.GetCurrentMethod().Name);
             int Vendor = 0;
 
-            RegistryKey regKeyLocalMachine64 = RegistryKey.OpenBaseKey(
+            RegistryKey regKeyLocalMachine = RegistryKey.OpenBaseKey(
                 RegistryHive.LocalMachine, RegistryView.Registry64);
-            if (regKeyLocalMachine64 != null)
+            if (regKeyLocalMachine != null)
             {
                 Logger.Logger.log_info("Open Local Machine - success" , "CPUVendor", MethodBase.GetCurrentMethod().Name);
-                RegistryKey CPUVendorKey = regKeyLocalMachine64.OpenSubKey(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0");
+                RegistryKey CPUVendorKey = regKeyLocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0");
                 if (CPUVendorKey != null)
                 {
                     Logger.Logger.log_info("Open HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0 - success", "CPUVendor", MethodBase.GetCurrentMethod().Name);
@@ -143,7 +143,7 @@ namespace QuariLin.MSIControlLibrary
                     }
                     CPUVendorKey.Close();
                 }
-                regKeyLocalMachine64.Close();
+                regKeyLocalMachine.Close();
             }
             Logger.Logger.log_info("End - " + Vendor , "CPUVendor", MethodBase.GetCurrentMethod().Name);
             return Vendor;
@@ -155,13 +155,13 @@ namespace QuariLin.MSIControlLibrary
             Logger.Logger.log_info("Being - " + ProcudeCode + " - " + RegView.ToString(), " MSIIsExist", MethodBase.GetCurrentMethod().Name);
             bool Result = false;
 
-            RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(
+            RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(
                 Microsoft.Win32.RegistryHive.LocalMachine, RegView);
-            if (regKeyLocalMachine64 != null)
+            if (regKeyLocalMachine != null)
             {
                 RegistryKey subKey = null;
 
-                subKey = regKeyLocalMachine64.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + ProcudeCode, true);
+                subKey = regKeyLocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + ProcudeCode, true);
 
                 if (subKey != null)
                 {
@@ -174,7 +174,7 @@ namespace QuariLin.MSIControlLibrary
                     }
                     subKey.Close();
                 }
-                regKeyLocalMachine64.Close();
+                regKeyLocalMachine.Close();
             }
 
             Logger.Logger.log_info("End - " + Result.ToString(), "MSIIsExist", MethodBase.GetCurrentMethod().Name);
@@ -187,12 +187,12 @@ namespace QuariLin.MSIControlLibrary
 
             Logger.Logger.log_info("Being - ", "CanRunInstall", MethodBase.GetCurrentMethod().Name);
             bool Result = false;
-            RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(
+            RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(
                 Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
-            if (regKeyLocalMachine64 != null)
+            if (regKeyLocalMachine != null)
             {
                 Logger.Logger.log_info("Open LocalMachine - Success " , "CanRunInstall", MethodBase.GetCurrentMethod().Name);
-                RegistryKey RegSubKey = regKeyLocalMachine64.CreateSubKey(DEFAULT_SETUP_FLAG, true, RegistryOptions.Volatile);
+                RegistryKey RegSubKey = regKeyLocalMachine.CreateSubKey(DEFAULT_SETUP_FLAG, true, RegistryOptions.Volatile);
                 if (RegSubKey != null)
                 {
                     Logger.Logger.log_info("Open SubKey - Success " , "CanRunInstall", MethodBase.GetCurrentMethod().Name);
@@ -204,7 +204,7 @@ namespace QuariLin.MSIControlLibrary
                     }
                     RegSubKey.Close();
                 }
-                regKeyLocalMachine64.Close();
+                regKeyLocalMachine.Close();
             }
             Logger.Logger.log_info("End - " + Result.ToString(), "CanRunInstall", MethodBase.GetCurrentMethod().Name);
             return Result;
@@ -217,14 +217,14 @@ namespace QuariLin.MSIControlLibrary
             bool Result = false;
              try
              {
-                RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(
+                RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(
                                Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
 
-                 if (regKeyLocalMachine64 != null)
+                 if (regKeyLocalMachine != null)
                  {
 
                      Logger.Logger.log_info("Open LocalMachine Success " , "SetROGGCStatusFlag", MethodBase.GetCurrentMethod().Name);
-                     RegistryKey RegSubKey = regKeyLocalMachine64.CreateSubKey(DEFAULT_SETUP_FLAG, true, RegistryOptions.Volatile);
+                     RegistryKey RegSubKey = regKeyLocalMachine.CreateSubKey(DEFAULT_SETUP_FLAG, true, RegistryOptions.Volatile);
                      if (RegSubKey != null)
                      {
                          RegSubKey.SetValue("Status", Status, RegistryValueKind.DWord);
@@ -232,7 +232,7 @@ namespace QuariLin.MSIControlLibrary
                          Result =true;
                          RegSubKey.Close();
                      }
-                     regKeyLocalMachine64.Close();
+                     regKeyLocalMachine.Close();
                  }
              }
             catch (Exception ex)
@@ -248,14 +248,14 @@ namespace QuariLin.MSIControlLibrary
             Logger.Logger.log_info("Being - ", "RemoveROGGCStatusFlag", MethodBase.GetCurrentMethod().Name);
             try
             {
-                RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(
+                RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(
                                Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
 
-                if (regKeyLocalMachine64 != null)
+                if (regKeyLocalMachine != null)
                 {
                     Logger.Logger.log_info("Open LocalMachine Success ", "RemoveROGGCStatusFlag", MethodBase.GetCurrentMethod().Name);
-                    regKeyLocalMachine64.DeleteSubKeyTree(DEFAULT_SETUP_FLAG, false);
-                    regKeyLocalMachine64.Close();
+                    regKeyLocalMachine.DeleteSubKeyTree(DEFAULT_SETUP_FLAG, false);
+                    regKeyLocalMachine.Close();
                 }
             }
             catch (Exception ex)
@@ -272,12 +272,12 @@ namespace QuariLin.MSIControlLibrary
             Logger.Logger.log_info("Being - ", "GetModel", MethodBase.GetCurrentMethod().Name);
             String Model = String.Empty;
 
-            RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(
+            RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(
                 Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-            if (regKeyLocalMachine64 != null)
+            if (regKeyLocalMachine != null)
             {
                 Logger.Logger.log_info("Open Local Machine - success", "GetModel", MethodBase.GetCurrentMethod().Name);
-                RegistryKey BIOSVendorKey = regKeyLocalMachine64.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS");
+                RegistryKey BIOSVendorKey = regKeyLocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\BIOS");
                 if (BIOSVendorKey != null)
                 {
                     Logger.Logger.log_info("Open HARDWARE\\DESCRIPTION\\System\\BIOS - success", "GetModel", MethodBase.GetCurrentMethod().Name);
@@ -288,7 +288,7 @@ namespace QuariLin.MSIControlLibrary
                     }
                     BIOSVendorKey.Close();
                 }
-                regKeyLocalMachine64.Close();
+                regKeyLocalMachine.Close();
             }
             Logger.Logger.log_info("End - " + Model, "GetModel", MethodBase.GetCurrentMethod().Name);
             return Model;
@@ -301,12 +301,12 @@ namespace QuariLin.MSIControlLibrary
             Logger.Logger.log_info("Being - ", "GetInstalPath", MethodBase.GetCurrentMethod().Name);
             String  Path = String.Empty;
 
-            RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(
+            RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(
                 Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-            if (regKeyLocalMachine64 != null)
+            if (regKeyLocalMachine != null)
             {
                 Logger.Logger.log_info("Open Local Machine - success", "GetModel", MethodBase.GetCurrentMethod().Name);
-                RegistryKey BRIVERIAServiceKey = regKeyLocalMachine64.OpenSubKey(@"SOFTWARE\BRIVERIA\ARMOURY CRATE Service");
+                RegistryKey BRIVERIAServiceKey = regKeyLocalMachine.OpenSubKey(@"SOFTWARE\BRIVERIA\ARMOURY CRATE Service");
                 if (BRIVERIAServiceKey != null)
                 {
                     Logger.Logger.log_info("Open HARDWARE\\DESCRIPTION\\System\\BIOS - success", "GetInstalPath", MethodBase.GetCurrentMethod().Name);
@@ -318,7 +318,7 @@ namespace QuariLin.MSIControlLibrary
                     }
                     BRIVERIAServiceKey.Close();
                 }
-                regKeyLocalMachine64.Close();
+                regKeyLocalMachine.Close();
             }
             Logger.Logger.log_info("End - " + Path, "GetInstalPath", MethodBase.GetCurrentMethod().Name);
             return Path;
@@ -463,11 +463,11 @@ namespace QuariLin.MSIControlLibrary
         {
             Logger.Logger.log_info("Being - RegView : " + RegView.ToString()+ " Procude Code : " + ProcudeCode + "Uninstall String : " + UnisntallString + " Is Procude Code : " + IsProcudeCode.ToString(), "ChangeMSIUninstallProduceCode", MethodBase.GetCurrentMethod().Name);
             Boolean Result = false;
-            RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegView);
-            if (regKeyLocalMachine64 != null)
+            RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegView);
+            if (regKeyLocalMachine != null)
             {
                 Logger.Logger.log_info("Local Machine - Success ", "ChangeMSIUninstallProduceCode", MethodBase.GetCurrentMethod().Name);
-                RegistryKey subKey = regKeyLocalMachine64.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + ProcudeCode, true);
+                RegistryKey subKey = regKeyLocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + ProcudeCode, true);
                 if (subKey != null)
                 {
                     String Path = UnisntallString;
@@ -486,7 +486,7 @@ namespace QuariLin.MSIControlLibrary
                     subKey.Close();
 
                 }
-                regKeyLocalMachine64.Close();
+                regKeyLocalMachine.Close();
             }
 
 
@@ -588,15 +588,15 @@ namespace QuariLin.MSIControlLibrary
             if (Directory.Exists( sourceDirName))
             {
 
-                foreach(String File in Directory.GetFiles(sourceDirName))
+                foreach(String file in Directory.GetFiles(sourceDirName))
                 {
                     try
                     {
-                        String fileName = Path.GetFileName(File);
+                        String fileName = Path.GetFileName(file);
                         string destFile = Path.Combine(destDirName, fileName);
 
                         Logger.Logger.log_info("file Name :" + fileName + " destFile : " + destFile , "DirectoryCopy", MethodBase.GetCurrentMethod().Name);
-                        System.IO.File.Copy(File, destFile, true);
+                        File.Copy(file, destFile, true);
                     }
                     catch (Exception ex)
                     {
@@ -698,17 +698,17 @@ namespace QuariLin.MSIControlLibrary
             Boolean Result = false;
             try
             {
-                RegistryKey regKeyLocalMachine64 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegView);
-                if (regKeyLocalMachine64 != null)
+                RegistryKey regKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegView);
+                if (regKeyLocalMachine != null)
                 {
                     Logger.Logger.log_info("Local Machine - Success ", "RemoveInstallPackageInformation", MethodBase.GetCurrentMethod().Name);
-                    RegistryKey UninstallKey = regKeyLocalMachine64.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", true);
+                    RegistryKey UninstallKey = regKeyLocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", true);
                     if (UninstallKey != null)
                     {
                         UninstallKey.DeleteSubKeyTree(ProcudeCode);
                         UninstallKey.Close();
                     }
-                    regKeyLocalMachine64.Close();
+                    regKeyLocalMachine.Close();
                 }
             }
             catch (Exception ex)

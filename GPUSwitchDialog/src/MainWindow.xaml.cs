@@ -1020,7 +1020,7 @@ namespace GPUSwitchDialog
                         {
                             // A missing node or value element throws here. The catch then returns
                             // the ERROR_NOVALUE marker too.
-                            string result = xmlDoc.SelectSingleNode(xmlSelectPath)[attName].InnerText.ToString();
+                            string result = xmlDoc.SelectSingleNode(xmlSelectPath)[attName].InnerText;
                             if (result != null)
                             {
                                 return result;
@@ -1100,7 +1100,7 @@ namespace GPUSwitchDialog
 
                         foreach (XmlElement xmlNode in xmlDoc.SelectSingleNode(xmlName).ChildNodes)
                         {
-                            string nodeValue = xmlNode.Name.ToString();
+                            string nodeValue = xmlNode.Name;
 
                             nodesPath.Add(nodeValue);
                         }

@@ -26,17 +26,17 @@ namespace ThrottleGearXMLHelper.Items
         {
             get
             {
-                var d = _names;
-                if (d == null)
+                var names = _names;
+                if (names == null)
                 {
-                    d = new List<string>();
-                    d.Add(OptimalPower.Name);
-                    d.Add(Adaptive.Name);
-                    d.Add(PreferMaximumPerformance.Name);
+                    names = new List<string>();
+                    names.Add(OptimalPower.Name);
+                    names.Add(Adaptive.Name);
+                    names.Add(PreferMaximumPerformance.Name);
 
                 }
-                _names = d;
-                return d;
+                _names = names;
+                return names;
             }
         }
     }

@@ -20,16 +20,16 @@ namespace ThrottleGearXMLHelper.Items
         {
             get
             {
-                var d = _names;
-                if (d == null)
+                var names = _names;
+                if (names == null)
                 {
-                    d = new List<string>();
-                    d.Add(ApplicationControlled.Name);
-                    d.Add(HighestAvailable.Name);
+                    names = new List<string>();
+                    names.Add(ApplicationControlled.Name);
+                    names.Add(HighestAvailable.Name);
 
                 }
-                _names = d;
-                return d;
+                _names = names;
+                return names;
             }
         }
     

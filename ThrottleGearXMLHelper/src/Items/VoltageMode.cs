@@ -25,16 +25,16 @@ namespace ThrottleGearXMLHelper.Items
         {
             get
             {
-                var d = _names;
-                if (d == null)
+                var names = _names;
+                if (names == null)
                 {
-                    d = new List<string>();
-                    d.Add(Adaptive.Name);
-                    d.Add(Static.Name);
+                    names = new List<string>();
+                    names.Add(Adaptive.Name);
+                    names.Add(Static.Name);
 
                 }
-                _names = d;
-                return d;
+                _names = names;
+                return names;
             }
         }
     }
